@@ -7,7 +7,6 @@ using O365SyncService.Functions;
 using O365SyncService.Helpers;
 using O365SyncService.Tools;
 using Serilog;
-using Serilog.Enrichers.Environment;
 using Serilog.Exceptions;
 using System.Net.NetworkInformation;
 using System.Reflection;
@@ -90,7 +89,7 @@ namespace O365SyncService
        
             using (var httpClient = new HttpClient())
             {
-                var ipAddress = await httpClient.GetStringAsync("https://api.ipify.org");
+                var ipAddress = await httpClient.GetStringAsync(config["PublicIpUrl"]);
                 externalIpAddress = ipAddress;
 
                 Console.WriteLine("Your External IP is  " + externalIpAddress);

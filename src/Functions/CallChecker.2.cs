@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR;
 using O365Service.Objects;
+using O365SyncService.Objects;
 using Serilog;
 using TCX.Configuration;
 
@@ -57,7 +58,7 @@ namespace O365SyncService.Functions
                         // call_AC can be present but null. Other branches set an entry to null to
                         // mark "reported as ended, wait for the PBX to drop it". The cleanup at
                         // the end removes such entries without sending another message.
-                        if (ActiveCalls.TryGetValue((uint)activeConnection.CallID, out CallData_new call_AC))
+                        if (ActiveCalls.TryGetValue((uint)activeConnection.CallID, out ActiveCallsData call_AC))
                         {
                             // For a known call, the transition logic runs when the tracked call is
                             // not a ring group or when this leg is connected. Ringing legs of a
@@ -108,7 +109,7 @@ namespace O365SyncService.Functions
                                 {
                                     // baseCallData is the same object as call_AC; both come from
                                     // the same ActiveCalls slot.
-                                    CallData_new baseCallData = ActiveCalls[(uint)activeConnection.CallID];
+                                    ActiveCallsData baseCallData = ActiveCalls[(uint)activeConnection.CallID];
                                     SocketMessage message = new SocketMessage
                                     {
                                         callerNumber = baseCallData.callerNumber,
@@ -381,8 +382,8 @@ namespace O365SyncService.Functions
                             }
                             else
                             {
-                                Dictionary<string, CallData_new> ringGroups = new Dictionary<string, CallData_new>();
-                                CallData_new baseCallData = new CallData_new();
+                                Dictionary<string, ActiveCallsData> ringGroups = new Dictionary<string, ActiveCallsData>();
+                                ActiveCallsData baseCallData = new ActiveCallsData();
 
                                 baseCallData.status = activeConnection.Status;
                                 baseCallData.callId = (uint)activeConnection.CallID;
@@ -469,7 +470,7 @@ namespace O365SyncService.Functions
                             }
                             // From here on, only ringing legs reach this code. A tracked call is
                             // built from the first ringing leg seen for its id.
-                            CallData_new newCall = new CallData_new();
+                            ActiveCallsData newCall = new ActiveCallsData();
                             newCall.status = activeConnection.Status;
                             newCall.callId = (uint)activeConnection.CallID;
                             newCall.direction = _callCheckHelperMethods.Value.CallDirection(activeConnection);
@@ -506,7 +507,7 @@ namespace O365SyncService.Functions
                                         // A single-agent queue call is announced only once. Later
                                         // agents the queue tries are handled by the forward branch
                                         // at line 166.
-                                        if (ActiveCalls.TryGetValue(newCall.callId, out CallData_new tryCallData)) { continue; }
+                                        if (ActiveCalls.TryGetValue(newCall.callId, out ActiveCallsData tryCallData)) { continue; }
 
                                         SocketMessage message = new SocketMessage
                                         {
@@ -536,7 +537,7 @@ namespace O365SyncService.Functions
                                 if ((activeConnection.OriginatedBy is not null && activeConnection.OriginatedBy.ToString().Contains("ringgroup")) || ringAllHolder)//Ring Group Support
                                 {
                                     newCall.ringGroup = true;
-                                    Dictionary<string, CallData_new> ringGroups = new Dictionary<string, CallData_new>();
+                                    Dictionary<string, ActiveCallsData> ringGroups = new Dictionary<string, ActiveCallsData>();
 
                                     if (RingGroup.ContainsKey(newCall.callId))
                                     {
@@ -595,7 +596,7 @@ namespace O365SyncService.Functions
                                     destinationNumbersRingAll.Add(newCall.destinationNumber);
                                     ActiveCalls.Add((uint)activeConnection.CallID, newCall);
                                 }
-                                else if (!ActiveCalls.TryGetValue((uint)activeConnection.CallID, out CallData_new tryCallData_new)) //Eger callcheck'in dödürdügü callid activecallsda yoksa
+                                else if (!ActiveCalls.TryGetValue((uint)activeConnection.CallID, out ActiveCallsData tryActiveCallsData)) //Eger callcheck'in dödürdügü callid activecallsda yoksa
                                 {
                                     SocketMessage message = new SocketMessage
                                     {
@@ -752,7 +753,7 @@ namespace O365SyncService.Functions
                         {
                             // The entry is read before removal because the message is built from
                             // it afterwards.
-                            CallData_new hangupCall = ActiveCalls[id];
+                            ActiveCallsData hangupCall = ActiveCalls[id];
                             ActiveCalls.Remove(id);
                             SocketMessage message = new SocketMessage
                             {

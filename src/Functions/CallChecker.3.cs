@@ -1,26 +1,16 @@
 using Serilog;
 using Newtonsoft.Json;
 using System.Text.Json;
-using O365SyncService.Utils;
 using O365Service.Objects;
 using TCX.Configuration;
-using Microsoft.VisualBasic;
-using StringFormat = TCX.PBX.StringFormat;
-using TCX.TAPI;
 using JsonSerializer = System.Text.Json.JsonSerializer;
 using O365SyncService.Functions;
 using O365SyncService.Objects;
 using System.Collections.Concurrent;
 using Microsoft.AspNetCore.SignalR;
-using O365SyncService.DatabaseFunctions;
-using O365SyncService.WebSocket;
 using static O365SyncService.Program;
-using static O365Service.Functions.HelperMethods;
 using System.Data;
-using TCX.PBX;
 using System;
-using SystemStatus = TCX.Configuration.SystemStatus;
-using C3CXPhoneSystemComCpp2;
 
 namespace O365SyncService.Functions
 {

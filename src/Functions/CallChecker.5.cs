@@ -8,11 +8,9 @@ using Microsoft.AspNetCore.SignalR;
 using Newtonsoft.Json;
 using Microsoft.Extensions.Logging;
 using O365Service;
-using O365Service.Models.MS;
 using O365Service.Objects;
 using O365SyncService.Objects;
 using System.Security;
-using TCX.PBXAPI;
 using System.Collections.Concurrent;
 
 

@@ -4,18 +4,17 @@ using O365Service.Hubs;
 using O365Service.Objects;
 
 using O365SyncService.Objects;
-using O365SyncService.Services;
 
 namespace O365SyncService.Functions;
 
 public partial class CallChecker {
-  public Dictionary<uint, CallData_new> ActiveCalls = new();
+  public Dictionary<uint, ActiveCallsData> ActiveCalls = new();
 
   public List<int> callIDsinCallcheck = new();
 
   public Dictionary<string, CallData> CustomerDictionary = new();
 
-  public Dictionary<uint, Dictionary<string, CallData_new>> RingGroup = new();
+  public Dictionary<uint, Dictionary<string, ActiveCallsData>> RingGroup = new();
 
   public Dictionary<string, string> QueueGroupStrats = new();
 

@@ -1,0 +1,9 @@
+namespace O365SyncService.Objects
+{
+    public enum CallType
+    {
+        Internal,
+        Inbound,
+        Outbound
+    }
+}
