@@ -19,11 +19,10 @@ namespace O365SyncService.Tests;
 /// </summary>
 public sealed class Pbx : IDisposable
 {
-    public const string Config = """{"config":{"extensions":[{"number":"101","email":"a@example.com"},{"number":"102","email":"b@example.com"},{"number":"103","email":"c@example.com"}],"queues":[{"number":"800","strategy":"RingAll"},{"number":"801","strategy":"Hunt"}],"externalLines":["10000"],"parameters":{"PBXPUBLICIP":"pbx.example.com","PICKUP":"*20*"}}}""";
+    public const string Config = """{"config":{"extensions":[{"number":"101","email":"a@example.com"},{"number":"102","email":"b@example.com"}],"queues":[{"number":"800","strategy":"RingAll"},{"number":"801","strategy":"Hunt"}],"externalLines":["10000"],"parameters":{"PBXPUBLICIP":"pbx.example.com","PICKUP":"*20*"}}}""";
 
     public readonly RecordingHubContext Hub = new();
     public readonly CallChecker Checker;
-    public readonly CallCheckHelperMethods Helper;
 
     public Pbx()
     {
@@ -34,8 +33,7 @@ public sealed class Pbx : IDisposable
         services.AddSingleton<IHubContext<MessageHub>>(Hub);
         var provider = services.BuildServiceProvider();
         Checker = provider.GetRequiredService<CallChecker>();
-        Helper = provider.GetRequiredService<CallCheckHelperMethods>();
-        Helper.CheckCallsBeforeCallCheck();
+        provider.GetRequiredService<CallCheckHelperMethods>().CheckCallsBeforeCallCheck();
         PhoneSystem.Root.Inserted += Checker.PhoneSystemInserted;
         PhoneSystem.Root.Updated += Checker.PhoneSystemUpdated;
         PhoneSystem.Root.Deleted += Checker.PhoneSystemDeleted;
