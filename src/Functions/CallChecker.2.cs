@@ -13,6 +13,10 @@ namespace O365SyncService.Functions
 {
     public partial class CallChecker
     {
+        // The destination numbers seen ringing for ring-group or queue calls in the previous pass.
+        // The trim block below compares its count with this pass's.
+        List<string> destCopy = new List<string>();
+
         /// <summary>
         /// Check takes one snapshot pass over the PBX's live connections and reconciles it with
         /// ActiveCalls, RingGroup and QueueIdDictionary. Each state change is pushed to every
@@ -26,10 +30,6 @@ namespace O365SyncService.Functions
             // partial state.
             try
             {
-                // destCopy starts empty on every pass. The trim block below needs destCopy.Count >
-                // 0, so that block can only run after a ring group has already copied
-                // destinationNumbersRingAll into destCopy earlier in this same pass.
-                List<string> destCopy = new List<string>();
                 // This collects every destination number seen ringing in this pass for ring-group
                 // or queue calls. Any RingGroup member missing from it is treated as having
                 // stopped ringing.
@@ -116,8 +116,8 @@ namespace O365SyncService.Functions
                                         callId = baseCallData.callId.ToString(),
                                         destinationNumber = baseCallData.destinationNumber,
                                         direction = baseCallData.direction,
-                                        extensionId = call_AC.direction.Equals("Internal") ? call_AC.callerNumber : activeConnection.DN.Number,
-                                        extensionMailAddress = PhoneSystem.Root.GetExtensions().Where(x => x.Number == (call_AC.direction.Equals("Internal") ? call_AC.callerNumber : activeConnection.DN.Number)).FirstOrDefault()?.EmailAddress,
+                                        extensionId = call_AC.direction.Equals("Internal") ? call_AC.callerNumber : call_AC.destinationNumber,
+                                        extensionMailAddress = PhoneSystem.Root.GetExtensions().Where(x => x.Number == (call_AC.direction.Equals("Internal") ? call_AC.callerNumber : call_AC.destinationNumber)).FirstOrDefault()?.EmailAddress,
                                         message = "CALLSTATE",
                                         status = "HANGUP",
                                         hangupReason = "NO_ANSWER",
@@ -283,8 +283,9 @@ namespace O365SyncService.Functions
                                     // An attended transfer was flagged when the consult call was
                                     // created, at line 380. That consult call's record supplies
                                     // the transferring extension and is then closed with a
-                                    // TRANSFER hangup.
-                                    if (call_AC.AttendedCallFlag)
+                                    // TRANSFER hangup. A flag whose consult call has already
+                                    // ended is a blind transfer.
+                                    if (call_AC.AttendedCallFlag && ActiveCalls.ContainsKey(call_AC.AttendedCallId))
                                     {
                                         SocketMessage _message = new SocketMessage
                                         {
@@ -350,7 +351,7 @@ namespace O365SyncService.Functions
                                             callId = call_AC.callId.ToString(),
                                             destinationNumber = changedNumber,
                                             extensionId = changedNumber,
-                                            extensionMailAddress = PhoneSystem.Root.GetExtensions().Where(x => x.Number == call_AC.destinationNumber).FirstOrDefault()?.EmailAddress,
+                                            extensionMailAddress = PhoneSystem.Root.GetExtensions().Where(x => x.Number == changedNumber).FirstOrDefault()?.EmailAddress,
                                             message = "CALLSTATE",
                                             status = "RINGING",
                                             updateNumber = call_AC.callerNumber,
@@ -590,11 +591,11 @@ namespace O365SyncService.Functions
                                         Log.Information(jsonString);
                                         await _messageHubContext.Clients.All.SendAsync("ServerMessage", jsonString);
                                     }
-                                    // ActiveCalls.Add throws on a duplicate key. When RingGroup
-                                    // already held this call id but ActiveCalls did not, the add
-                                    // succeeds only once per pass.
+                                    // The indexer also replaces the null slot of a call that was
+                                    // live before the start, so it is tracked as the ring-group
+                                    // call it now is.
                                     destinationNumbersRingAll.Add(newCall.destinationNumber);
-                                    ActiveCalls.Add((uint)activeConnection.CallID, newCall);
+                                    ActiveCalls[(uint)activeConnection.CallID] = newCall;
                                 }
                                 else if (!ActiveCalls.TryGetValue((uint)activeConnection.CallID, out ActiveCallsData tryActiveCallsData)) //Eger callcheck'in dödürdügü callid activecallsda yoksa
                                 {
@@ -624,10 +625,7 @@ namespace O365SyncService.Functions
                 }
                 #endregion
                 #region RingGroup Eksiltme işlemi, RingGroup içerisindeki destinationNumber a sahip callidli bir call'un hangup olmasını engellemek için 
-                // destinationNumbersRingAll and destCopy are shared by every ring group in the
-                // loop. After the first group with members, the list is moved into destCopy and
-                // cleared. Later groups compare against that emptied list, so their trimming
-                // depends on the order the groups come in.
+                // Every ring group is compared with all the members seen ringing in this pass.
                 foreach (var item in RingGroup) //Hangi call'a düşen bir arama olmuş ise RingGroup dictionarynin callid'sine göre seçtik
                 {                              //seçtiğimiz callid için o an ringgroup'daki ögelerin hangisinin hangup olduğunu belirlemek için kullanılan if blogu.
                     // Trimming only runs when the number of ringing members changed and there is
@@ -666,10 +664,9 @@ namespace O365SyncService.Functions
                             if (RingGroup.ContainsKey(item.Key)) RingGroup[item.Key].Remove(a);
                             if (RingGroup.ContainsKey(item.Key) && RingGroup[item.Key].Count == 0)
                             {
-                                // Because && binds tighter than ||, the right-hand test runs even
-                                // when the id is not in QueueIdDictionary. If it is missing, that
-                                // indexer throws.
-                                if (QueueIdDictionary.ContainsKey((int)destinationNumberCallId) && !QueueGroupStrats[QueueIdDictionary[(int)destinationNumberCallId]].Equals("HuntBy3s") || !QueueGroupStrats[QueueIdDictionary[(int)destinationNumberCallId]].Equals("First3Available"))
+                                // The strategy tests apply only to queue calls. A plain ring
+                                // group keeps its empty entry until the PBX drops the call.
+                                if (QueueIdDictionary.ContainsKey((int)destinationNumberCallId) && (!QueueGroupStrats[QueueIdDictionary[(int)destinationNumberCallId]].Equals("HuntBy3s") || !QueueGroupStrats[QueueIdDictionary[(int)destinationNumberCallId]].Equals("First3Available")))
                                 {
                                     if (QueueGroupStrats[QueueIdDictionary[(int)destinationNumberCallId]].Equals("RingAll"))
                                     {
@@ -690,14 +687,9 @@ namespace O365SyncService.Functions
                             }
                         }
                     }
-                    if (destinationNumbersRingAll.Count > 0)
-                    {
-                        // The snapshot is copied before clearing, so the next group's comparison
-                        // at line 491 has a non-empty destCopy.
-                        destCopy = destinationNumbersRingAll.ToList<string>();
-                        destinationNumbersRingAll.Clear();
-                    }
                 }
+                // This pass's snapshot is the earlier one that the next pass compares with.
+                destCopy = destinationNumbersRingAll.ToList<string>();
                 #endregion
                 #region ActiveCallsdaki hangup eksiklemek için kullanılan if blogu 
                 // Ids in ActiveCalls that the PBX no longer lists are the calls that ended since

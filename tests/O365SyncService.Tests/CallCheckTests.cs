@@ -14,6 +14,15 @@ public class CallCheckTests : IDisposable
         Pbx.Leg(71, 7, "extension.101", "Ringing", "05550001122", "externalline.10000");
     }
 
+    /// <summary>Call 7 rung at 101 and answered there, each step seen by a pass.</summary>
+    private async Task InboundAnswered()
+    {
+        InboundRinging();
+        await pbx.Check();
+        Pbx.Leg(71, 7, "extension.101", "Connected", "05550001122", "externalline.10000");
+        await pbx.Check();
+    }
+
     [Fact]
     public async Task InboundCallRingsIsAnsweredAndHangsUp()
     {
@@ -50,7 +59,7 @@ public class CallCheckTests : IDisposable
         Pbx.Leg(72, 7, menu, "Connected", "05550001122", "externalline.10000");
         await pbx.Check();
         var hangup = Assert.Single(pbx.Hub.Sent);
-        Assert.Equal(("HANGUP", "NO_ANSWER", "101"), (hangup.status, hangup.hangupReason, hangup.destinationNumber));
+        Assert.Equal(("HANGUP", "NO_ANSWER", "101", "a@example.com"), (hangup.status, hangup.hangupReason, hangup.extensionId, hangup.extensionMailAddress));
     }
 
     [Fact]
@@ -85,6 +94,36 @@ public class CallCheckTests : IDisposable
     }
 
     [Fact]
+    public async Task TwoGroupCallsRingingAtOnceAreNotHungUpWhileTheyRing()
+    {
+        Pbx.Leg(70, 7, "externalline.10000", "Connected", "05550001122");
+        Pbx.Leg(71, 7, "extension.101", "Ringing", "05550001122", "externalline.10000", "ringgroup.700");
+        Pbx.Leg(72, 7, "extension.102", "Ringing", "05550001122", "externalline.10000", "ringgroup.700");
+        Pbx.Leg(90, 9, "externalline.10000", "Connected", "05553334455");
+        Pbx.Leg(91, 9, "extension.103", "Ringing", "05553334455", "externalline.10000", "ringgroup.701");
+        Pbx.Leg(92, 9, "extension.104", "Ringing", "05553334455", "externalline.10000", "ringgroup.701");
+        Assert.Equal(["RINGING 101", "RINGING 102", "RINGING 103", "RINGING 104"], await pbx.Check());
+        Assert.Empty(await pbx.Check());
+        Assert.Empty(await pbx.Check());
+    }
+
+    [Fact]
+    public async Task GroupMemberWhoseLegEndsHangsUpBeforeTheOthers()
+    {
+        Pbx.Leg(70, 7, "externalline.10000", "Connected", "05550001122");
+        Pbx.Leg(71, 7, "extension.101", "Ringing", "05550001122", "externalline.10000", "ringgroup.700");
+        Pbx.Leg(72, 7, "extension.102", "Ringing", "05550001122", "externalline.10000", "ringgroup.700");
+        await pbx.Check();
+
+        Pbx.Drop(72);
+        Assert.Equal(["HANGUP NO_ANSWER 102"], await pbx.Check());
+
+        Pbx.DropAll();
+        Assert.Equal(["HANGUP NO_ANSWER 101"], await pbx.Check());
+        Assert.Empty(pbx.Checker.ActiveCalls);
+    }
+
+    [Fact]
     public async Task QueueWithAnotherStrategyRingsOneAgentAtATime()
     {
         Pbx.Leg(70, 7, "externalline.10000", "Connected", "05550001122");
@@ -100,14 +139,12 @@ public class CallCheckTests : IDisposable
     [Fact]
     public async Task BlindTransferHangsUpTheOldExtensionAndRingsTheNewOne()
     {
-        InboundRinging();
-        await pbx.Check();
-        Pbx.Leg(71, 7, "extension.101", "Connected", "05550001122", "externalline.10000");
-        await pbx.Check();
+        await InboundAnswered();
 
         Pbx.Drop(71);
         Pbx.Leg(72, 7, "extension.102", "Ringing", "05550001122", "externalline.10000");
         Assert.Equal(["HANGUP TRANSFER 101", "RINGING 102"], await pbx.Check());
+        Assert.Equal("b@example.com", pbx.Hub.Sent[1].extensionMailAddress);
 
         Pbx.Leg(72, 7, "extension.102", "Connected", "05550001122", "externalline.10000");
         Assert.Equal(["ACTIVE 102"], await pbx.Check());
@@ -116,10 +153,7 @@ public class CallCheckTests : IDisposable
     [Fact]
     public async Task AttendedTransferUpdatesTheCallAndClosesTheConsultCall()
     {
-        InboundRinging();
-        await pbx.Check();
-        Pbx.Leg(71, 7, "extension.101", "Connected", "05550001122", "externalline.10000");
-        await pbx.Check();
+        await InboundAnswered();
 
         // 101 consults 102 in a call of its own.
         Pbx.Leg(80, 8, "extension.101", "Dialing", "102", "extension.102");
@@ -137,5 +171,25 @@ public class CallCheckTests : IDisposable
 
         Pbx.DropAll();
         Assert.Equal(["HANGUP NORMAL 102"], await pbx.Check());
+    }
+
+    [Fact]
+    public async Task BlindTransferAfterAnUnansweredConsultCallIsReportedAsBlind()
+    {
+        await InboundAnswered();
+
+        // 101 consults 102, who does not answer.
+        Pbx.Leg(80, 8, "extension.101", "Dialing", "102", "extension.102");
+        Pbx.Leg(81, 8, "extension.102", "Ringing", "101", "extension.101");
+        await pbx.Check();
+        Pbx.Drop(80, 81);
+        Assert.Equal(["HANGUP NO_ANSWER 101"], await pbx.Check());
+
+        // 101 blind-transfers the caller to 102 while call 9 rings 103.
+        Pbx.Drop(71);
+        Pbx.Leg(72, 7, "extension.102", "Ringing", "05550001122", "externalline.10000");
+        Pbx.Leg(90, 9, "externalline.10000", "Connected", "05553334455");
+        Pbx.Leg(91, 9, "extension.103", "Ringing", "05553334455", "externalline.10000");
+        Assert.Equal(["HANGUP TRANSFER 101", "RINGING 102", "RINGING 103"], await pbx.Check());
     }
 }
