@@ -272,7 +272,7 @@ namespace O365SyncService
 
                     Random rnd = new Random(Environment.TickCount);
 
-                    PhoneSystem.ApplicationName += rnd.Next();
+                    PhoneSystem.ApplicationName = rnd.Next().ToString();
                     PhoneSystem.CfgServerHost = phoneSystemData["ConfService"]["confNIC"];
                     PhoneSystem.CfgServerPort = int.Parse(phoneSystemData["ConfService"]["ConfPort"]);
                     PhoneSystem.CfgServerUser = phoneSystemData["ConfService"]["confUser"];

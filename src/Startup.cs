@@ -67,7 +67,7 @@ namespace O365SyncService
                     builder.AllowAnyMethod()
                                 .AllowAnyHeader()
                                 .AllowCredentials()
-                                .SetIsOriginAllowed((hostName) => true);
+                                .WithOrigins(Configuration.GetSection("AllowedOrigins").Get<string[]>() ?? []);
                 });
 
 

@@ -665,8 +665,9 @@ namespace O365SyncService.Functions
                             if (RingGroup.ContainsKey(item.Key) && RingGroup[item.Key].Count == 0)
                             {
                                 // The strategy tests apply only to queue calls. A plain ring
-                                // group keeps its empty entry until the PBX drops the call.
-                                if (QueueIdDictionary.ContainsKey((int)destinationNumberCallId) && (!QueueGroupStrats[QueueIdDictionary[(int)destinationNumberCallId]].Equals("HuntBy3s") || !QueueGroupStrats[QueueIdDictionary[(int)destinationNumberCallId]].Equals("First3Available")))
+                                // group, and a HuntBy3s or First3Available queue, keeps its
+                                // empty entry, and the call, for the agents rung next.
+                                if (QueueIdDictionary.ContainsKey((int)destinationNumberCallId) && (!QueueGroupStrats[QueueIdDictionary[(int)destinationNumberCallId]].Equals("HuntBy3s") && !QueueGroupStrats[QueueIdDictionary[(int)destinationNumberCallId]].Equals("First3Available")))
                                 {
                                     if (QueueGroupStrats[QueueIdDictionary[(int)destinationNumberCallId]].Equals("RingAll"))
                                     {

@@ -47,7 +47,7 @@ namespace O365SyncService.Functions
                         if (!string.IsNullOrEmpty(incomingCostumer.CallID))
                         {
                             if (((ac.ExternalParty == incomingCostumer.CallerNumber || ac.ExternalParty == incomingCostumer.DestinationNumber)
-                                && (ac.AttachedData["prevCall"] != "0" && ac.AttachedData["prevCall"] != incomingCostumer.CallID && ((ac.AttachedData.ContainsKey("onbehlfof") && ac.AttachedData["onbehlfof"] != incomingCostumer.DestinationNumber) || ac.AttachedData["onbehlfof"] != incomingCostumer.CallerNumber)))
+                                && (ac.AttachedData["prevCall"] != "0" && ac.AttachedData["prevCall"] != incomingCostumer.CallID && (ac.AttachedData.ContainsKey("onbehlfof") && (ac.AttachedData["onbehlfof"] != incomingCostumer.DestinationNumber || ac.AttachedData["onbehlfof"] != incomingCostumer.CallerNumber))))
                                 || int.Parse(incomingCostumer.CallID) != ac.CallID)
                             {
                                 // The entry is removed only when the prevCall id is gone. A live
@@ -59,11 +59,9 @@ namespace O365SyncService.Functions
                                     LogHelper.Log(incomingCostumer.ToString());
                                     LogHelper.Log(ac.ToString());
 
-                                    // The check matches any key containing the number, but Remove
-                                    // takes the exact key. If only a partial match exists, nothing
-                                    // is removed. The caller's number is tried before the
-                                    // destination's.
-                                    if (CustomerDictionary.Keys.Any(key => key.Contains(incomingCostumer.CallerNumber)))
+                                    // A record kept under the caller's number is removed first,
+                                    // else the one under the destination's.
+                                    if (CustomerDictionary.ContainsKey(incomingCostumer.CallerNumber))
                                     {
                                         CustomerDictionary.Remove(incomingCostumer.CallerNumber);
                                     }
@@ -92,7 +90,7 @@ namespace O365SyncService.Functions
                         // call, so the record is found by call id instead.
                         if (ac.ExternalParty == "*20*")
                         {
-                            incomingCostumer = CustomerDictionary.FirstOrDefault(x => int.Parse(x.Value.CallID) == ac.CallID).Value;
+                            incomingCostumer = CustomerDictionary.FirstOrDefault(x => int.Parse(x.Value.CallID) == ac.CallID).Value ?? new CallData();
                         }
 
                         foreach (var item in CustomerDictionary)
@@ -313,10 +311,9 @@ namespace O365SyncService.Functions
                             // calls are left out of the inbound case.
                             if (ac.DN is not null && ac.InternalParty is not null && ac.ExternalParty == incomingCostumer.CallerNumber && ac.AttachedData["prevCall"] != "0" && ac.AttachedData["prevCall"] == incomingCostumer.CallID && _callCheckHelperMethods.Value.isAttendedTransferCall(ac.CallID.ToString(), CallType.Inbound) && ac.Status == ConnectionStatus.Connected && !incomingCostumer.isMobile)
                             {
-                                // The record is found by the new connection's call id rather than
-                                // by number. CallID must therefore parse as an int for every
-                                // entry, or int.Parse throws and the inner catch logs it.
-                                var postdata = CustomerDictionary.FirstOrDefault(x => int.Parse(x.Value.CallID) == ac.CallID).Value;
+                                // The record is found by the call id that prevCall names, the
+                                // tracked call the new connection came from, rather than by number.
+                                var postdata = CustomerDictionary.FirstOrDefault(x => x.Value.CallID == ac.AttachedData["prevCall"]).Value;
                                 postdata.isInboundAttendedTransfer = true;
                                 postdata.TransferedNumber = ac.DN.Number;
                                 postdata.TransfererNumber = ac.ExternalParty;
@@ -360,7 +357,7 @@ namespace O365SyncService.Functions
                             {
                                 // Same as the inbound case, but requires the internal party to be
                                 // an extension.
-                                var postdata = CustomerDictionary.FirstOrDefault(x => int.Parse(x.Value.CallID) == ac.CallID).Value;
+                                var postdata = CustomerDictionary.FirstOrDefault(x => x.Value.CallID == ac.AttachedData["prevCall"]).Value;
                                 postdata.isInternalAttendedTransfer = true;
                                 postdata.TransferedNumber = ac.DN.Number;
                                 postdata.TransfererNumber = ac.ExternalParty;
@@ -388,9 +385,9 @@ namespace O365SyncService.Functions
 
                             #region Outbound attendedtransfer //Dahili olan Transfer Et (Dış numara)
 
-                            if (ac.DN is not null && ac.InternalParty is not null && ac.ExternalParty == incomingCostumer.CallerNumber && ac.AttachedData["prevCall"] != "0" && ac.AttachedData["prevCall"] == incomingCostumer.CallID && _callCheckHelperMethods.Value.isAttendedTransferCall(ac.CallID.ToString(), CallType.Outbound) && ac.Status == ConnectionStatus.Connected)
+                            if (ac.DN is not null && ac.InternalParty is not null && ac.ExternalParty == incomingCostumer.DestinationNumber && ac.AttachedData["prevCall"] != "0" && ac.AttachedData["prevCall"] == incomingCostumer.CallID && _callCheckHelperMethods.Value.isAttendedTransferCall(ac.CallID.ToString(), CallType.Outbound) && ac.Status == ConnectionStatus.Connected)
                             {
-                                var postdata = CustomerDictionary.FirstOrDefault(x => int.Parse(x.Value.CallID) == ac.CallID).Value;
+                                var postdata = CustomerDictionary.FirstOrDefault(x => x.Value.CallID == ac.AttachedData["prevCall"]).Value;
                                 postdata.isOutboundAttendedTransfer = true;
                                 postdata.TransferedNumber = ac.DN.Number;
                                 postdata.TransfererNumber = ac.ExternalParty;
@@ -404,7 +401,7 @@ namespace O365SyncService.Functions
                                     callId = postdata.CallID,
                                     destinationNumber = ac.DN.Number,
                                     extensionId = postdata.CallerNumber,
-                                    extensionMailAddress = PhoneSystem.Root.GetExtensions().Where(x => x.Number == postdata.DestinationNumber).FirstOrDefault()?.EmailAddress,
+                                    extensionMailAddress = PhoneSystem.Root.GetExtensions().Where(x => x.Number == postdata.CallerNumber).FirstOrDefault()?.EmailAddress,
                                     message = "CALLUPDATE",
                                     status = "TRANSFER",
                                     updateNumber = postdata.DestinationNumber,

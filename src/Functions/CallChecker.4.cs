@@ -181,7 +181,7 @@ public partial class CallChecker
                         }
                         else if (ac.DN != null && ac.DN.ToString().Contains("extension") && ac.Status == ConnectionStatus.Connected && ac.InternalParty != null && !string.IsNullOrEmpty(postdata.TransfererNumber) && ac.ExternalParty == postdata.CallerNumber && postdata.CallType == CallType.Inbound && !postdata.isTransferredFromWebClient && postdata.IsConnected && !postdata.isInboundAttendedTransfer && !postdata.RingAllMobileFlags[postdata.DestinationNumber])
                         {
-                            postdata.IsConnected = true;
+                            postdata.isTransferredFromWebClient = true;
                             var message = new O365Service.Objects.SocketMessage();
                             message.callerNumber = postdata.CallerNumber;
                             message.callId = postdata.CallID;
@@ -531,7 +531,7 @@ public partial class CallChecker
                         }
                         else if (ac.DN != null && ac.DN.ToString().Contains("extension") && ac.Status == ConnectionStatus.Connected && ac.InternalParty != null && !string.IsNullOrEmpty(postdata.TransfererNumber) && ac.ExternalParty == postdata.CallerNumber && postdata.CallType == CallType.Inbound && !postdata.isTransferredFromWebClient && postdata.IsConnected && !postdata.isInboundAttendedTransfer && !postdata.isMobile)
                         {
-                            postdata.IsConnected = true;
+                            postdata.isTransferredFromWebClient = true;
                             var message = new O365Service.Objects.SocketMessage();
                             message.callerNumber = postdata.CallerNumber;
                             message.callId = postdata.CallID;

@@ -277,14 +277,11 @@ namespace O365SyncService.Functions
                         var send = JsonConvert.SerializeObject(message);
                         Log.Information(send);
                         _messageHubContext.Clients.All.SendAsync("ServerMessage", send);
-                        // An inbound record is removed here under its destination number, although
-                        // inbound records are otherwise cleared under the caller number. If the
-                        // record is stored under a different key, Remove returns false and only
-                        // the log shows it.
-                        bool result = CustomerDictionary.Remove(postdata.DestinationNumber);
+                        // Inbound records are kept under the caller number.
+                        bool result = CustomerDictionary.Remove(postdata.CallerNumber);
                         LogHelper.Log("Kayıt silindi mi => " + result.ToString(), nameof(CallChecker), 3441);
                     }
-                    else if (acon.Status == ConnectionStatus.Connected && acon.InternalParty != null && acon.DN != null && acon.AttachedData["prevCall"] != "0" && acon.InternalParty.ToString().Contains("externalline") && acon.CallID == int.Parse(postdata.CallID) && postdata.CallType == Objects.CallType.Outbound)
+                    else if (acon.Status == ConnectionStatus.Connected && acon.InternalParty != null && acon.DN != null && acon.AttachedData.GetValueOrDefault("prevCall", "0") != "0" && acon.InternalParty.ToString().Contains("externalline") && acon.CallID == int.Parse(postdata.CallID) && postdata.CallType == Objects.CallType.Outbound)
                     {
                         LogHelper.Log($"{acon.ExternalParty} numara {postdata.CallerNumber} numaralı dahiliye ile görüşerek CALLER NUMBER kapattı. Durumu = Hangup-AttTransfer , Yön = Outbound", nameof(CallChecker), 3452);
                         SocketMessage message = new SocketMessage();
@@ -310,11 +307,11 @@ namespace O365SyncService.Functions
                         // The log text says outbound, but this branch only takes inbound records.
                         LogHelper.Log($"{acon.ExternalParty} numara {postdata.CallerNumber} numaralı dahiliye ile görüşerek CALLER NUMBER kapattı. Durumu = Hangup-AttTransfer , Yön = Outbound", nameof(CallChecker), 3507);
                         SocketMessage message = new SocketMessage();
-                        message.callerNumber = postdata.TransferedNumber;
+                        message.callerNumber = postdata.CallerNumber;
                         message.callId = postdata.CallID;
                         message.destinationNumber = postdata.DestinationNumber;
-                        message.extensionId = postdata.CallerNumber;
-                        message.extensionMailAddress = TCX.Configuration.PhoneSystem.Root.GetExtensions().Where(x => x.Number == postdata.TransferedNumber).FirstOrDefault()?.EmailAddress;
+                        message.extensionId = postdata.DestinationNumber;
+                        message.extensionMailAddress = TCX.Configuration.PhoneSystem.Root.GetExtensions().Where(x => x.Number == postdata.DestinationNumber).FirstOrDefault()?.EmailAddress;
                         message.message = "CALLSTATE";
                         message.status = "HANGUP";
                         message.hangupReason = "NO_ANSWER_OR_BUSY";
@@ -322,7 +319,7 @@ namespace O365SyncService.Functions
                         var send = JsonConvert.SerializeObject(message);
                         Log.Information(send);
                         _messageHubContext.Clients.All.SendAsync("ServerMessage", send);
-                        bool result = CustomerDictionary.Remove(postdata.DestinationNumber);
+                        bool result = CustomerDictionary.Remove(postdata.CallerNumber);
                         LogHelper.Log("Kayıt silindi mi => " + result.ToString(), nameof(CallChecker), 3531);
                     }
                     else if (acon.Status == ConnectionStatus.Connected && acon.InternalParty != null && acon.DN != null && acon.InternalParty.ToString().Contains("externalline") && acon.CallID == int.Parse(postdata.CallID) && postdata.CallType == Objects.CallType.Outbound)
@@ -670,7 +667,7 @@ namespace O365SyncService.Functions
                         _messageHubContext.Clients.All.SendAsync("ServerMessage", send);
                         LogHelper.Log($"{postdata.CallerNumber} numarası {postdata.TransfererNumber} numarasını aradı ancak çağrı daha sonra {postdata.TransferedNumber} a internal transfer edildi.Durumu = Hangup-Transfer, Yön = Internal", nameof(CallChecker), 3829);
                     }
-                    else if (acon.Status == ConnectionStatus.Connected && acon.InternalParty != null && acon.InternalParty.ToString().Contains("extension") && acon.AttachedData["prevCall"] != "0" && acon.ExternalParty == postdata.CallerNumber && acon.DN.Number == postdata.TransferedNumber)
+                    else if (acon.Status == ConnectionStatus.Connected && acon.InternalParty != null && acon.InternalParty.ToString().Contains("extension") && acon.AttachedData.GetValueOrDefault("prevCall", "0") != "0" && acon.ExternalParty == postdata.CallerNumber && acon.DN.Number == postdata.TransferedNumber)
                     {
                         SocketMessage message = new SocketMessage();
                         message.callerNumber = postdata.CallerNumber;
@@ -727,7 +724,7 @@ namespace O365SyncService.Functions
                         bool result = CustomerDictionary.Remove(postdata.CallerNumber);
                         LogHelper.Log("Kayıt silindi mi => " + result.ToString(), nameof(CallChecker), 3901);
                     }
-                    else if (acon.Status == ConnectionStatus.Connected && acon.InternalParty != null && acon.AttachedData["prevCall"] != "0" && acon.ExternalParty == postdata.CallerNumber && acon.InternalParty.Number == postdata.TransferedNumber)
+                    else if (acon.Status == ConnectionStatus.Connected && acon.InternalParty != null && acon.AttachedData.GetValueOrDefault("prevCall", "0") != "0" && acon.ExternalParty == postdata.CallerNumber && acon.InternalParty.Number == postdata.TransferedNumber)
                     {
                         SocketMessage message = new SocketMessage();
                         message.callerNumber = postdata.CallerNumber;
@@ -746,7 +743,7 @@ namespace O365SyncService.Functions
                         bool result = CustomerDictionary.Remove(postdata.CallerNumber);
                         LogHelper.Log("Kayıt silindi mi => " + result.ToString(), nameof(CallChecker), 3919);
                     }
-                    else if (acon.Status == ConnectionStatus.Connected && acon.InternalParty != null && acon.InternalParty.ToString().Contains("externalline") && acon.AttachedData["prevCall"] != "0" && acon.ExternalParty == postdata.CallerNumber && acon.DN.Number == postdata.TransferedNumber)
+                    else if (acon.Status == ConnectionStatus.Connected && acon.InternalParty != null && acon.InternalParty.ToString().Contains("externalline") && acon.AttachedData.GetValueOrDefault("prevCall", "0") != "0" && acon.ExternalParty == postdata.CallerNumber && acon.DN.Number == postdata.TransferedNumber)
                     {
                         SocketMessage message = new SocketMessage();
                         message.callerNumber = postdata.CallerNumber;
@@ -765,7 +762,7 @@ namespace O365SyncService.Functions
                         bool result = CustomerDictionary.Remove(postdata.CallerNumber);
                         LogHelper.Log("Kayıt silindi mi => " + result.ToString(), nameof(CallChecker), 3938);
                     }
-                    else if (acon.Status == ConnectionStatus.Connected && acon.InternalParty == null && acon.AttachedData["prevCall"] != "0" && acon.ExternalParty == postdata.CallerNumber && acon.DN.Number == postdata.TransferedNumber)
+                    else if (acon.Status == ConnectionStatus.Connected && acon.InternalParty == null && acon.AttachedData.GetValueOrDefault("prevCall", "0") != "0" && acon.ExternalParty == postdata.CallerNumber && acon.DN.Number == postdata.TransferedNumber)
                     {
                         SocketMessage message = new SocketMessage();
                         message.callerNumber = postdata.CallerNumber;
@@ -1049,7 +1046,7 @@ namespace O365SyncService.Functions
                         _messageHubContext.Clients.All.SendAsync("ServerMessage", send);
                         LogHelper.Log($" MOBILE {acon.CallID} callid {postdata.CallerNumber} numara {postdata.DestinationNumber} numaralı dahiliye connected oldu. Durumu = Connected/Active , Yön = Inbound", nameof(CallChecker), 3950);
                     }
-                    else if (acon.Status == ConnectionStatus.Connected && postdata.isMobile && acon.DN != null && acon.InternalParty == null && !string.IsNullOrEmpty(postdata.TransferedNumber) && acon.DN.ToString().Contains("extension") && acon.DN.Number == postdata.TransferedNumber && acon.ExternalParty == postdata.CallerNumber && postdata.isMobile || acon.DN.Number == postdata.CallerNumber && acon.ExternalParty == postdata.TransfererNumber)
+                    else if (acon.Status == ConnectionStatus.Connected && postdata.isMobile && acon.DN != null && (acon.InternalParty == null && !string.IsNullOrEmpty(postdata.TransferedNumber) && acon.DN.ToString().Contains("extension") && acon.DN.Number == postdata.TransferedNumber && acon.ExternalParty == postdata.CallerNumber && postdata.isMobile || acon.DN.Number == postdata.CallerNumber && acon.ExternalParty == postdata.TransfererNumber))
                     {
                         // An outbound attended transfer is left to the later checks, and nothing
                         // is sent here.

@@ -124,6 +124,23 @@ public class CallCheckTests : IDisposable
     }
 
     [Fact]
+    public async Task HuntBy3sQueueWhoseAgentsAllStopRingingKeepsTheCallForTheAgentWhoAnswersNext()
+    {
+        Pbx.Leg(70, 7, "externalline.10000", "Connected", "05550001122");
+        Pbx.Leg(71, 7, "queue.802", "Connected", "05550001122", "externalline.10000");
+        Pbx.Leg(72, 7, "extension.101", "Ringing", "05550001122", "externalline.10000", "queue.802");
+        Pbx.Leg(73, 7, "extension.102", "Ringing", "05550001122", "externalline.10000", "queue.802");
+        Assert.Equal(["RINGING 101", "RINGING 102"], await pbx.Check());
+
+        Pbx.Drop(72, 73);
+        Assert.Equal(["HANGUP NO_ANSWER 101", "HANGUP NO_ANSWER 102"], await pbx.Check());
+
+        // The queue's next agent answers before the next pass.
+        Pbx.Leg(74, 7, "extension.101", "Connected", "05550001122", "externalline.10000", "queue.802");
+        Assert.Equal(["ACTIVE 101"], await pbx.Check());
+    }
+
+    [Fact]
     public async Task QueueWithAnotherStrategyRingsOneAgentAtATime()
     {
         Pbx.Leg(70, 7, "externalline.10000", "Connected", "05550001122");

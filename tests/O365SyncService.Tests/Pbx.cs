@@ -19,7 +19,7 @@ namespace O365SyncService.Tests;
 /// </summary>
 public sealed class Pbx : IDisposable
 {
-    public const string Config = """{"config":{"extensions":[{"number":"101","email":"a@example.com"},{"number":"102","email":"b@example.com"}],"queues":[{"number":"800","strategy":"RingAll"},{"number":"801","strategy":"Hunt"}],"externalLines":["10000"],"parameters":{"PBXPUBLICIP":"pbx.example.com","PICKUP":"*20*"}}}""";
+    public const string Config = """{"config":{"extensions":[{"number":"101","email":"a@example.com"},{"number":"102","email":"b@example.com"}],"queues":[{"number":"800","strategy":"RingAll"},{"number":"801","strategy":"Hunt"},{"number":"802","strategy":"HuntBy3s"}],"externalLines":["10000"],"parameters":{"PBXPUBLICIP":"pbx.example.com","PICKUP":"*20*"}}}""";
 
     public readonly RecordingHubContext Hub = new();
     public readonly CallChecker Checker;
@@ -39,12 +39,14 @@ public sealed class Pbx : IDisposable
         PhoneSystem.Root.Deleted += Checker.PhoneSystemDeleted;
     }
 
-    /// <summary>Feeds the whole connection, as an insert when it is new, else as an update.</summary>
+    /// <summary>Feeds the whole connection, as an insert when it is new, else as an update; a null prevCall leaves it out.</summary>
     public static void Leg(int id, int callId, string dn, string status, string externalParty, string internalParty = null,
         string originatedBy = null, string prevCall = "0", string dialedNumber = null, string onBehalfOf = null)
     {
         bool known = PhoneSystem.Root.GetActiveConnectionsByCallID().Values.SelectMany(x => x).Any(x => x.ID == id);
-        var attachedData = new Dictionary<string, string> { ["prevCall"] = prevCall };
+        var attachedData = new Dictionary<string, string>();
+        if (prevCall is not null)
+            attachedData["prevCall"] = prevCall;
         if (onBehalfOf is not null)
             attachedData["onbehlfof"] = onBehalfOf;
         var connection = new { id, callId, dn, status, externalParty, internalParty, originatedBy, dialedNumber, attachedData };

@@ -3,8 +3,11 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Cors.Infrastructure;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Options;
 using O365Service.Services;
 using TCX.Configuration;
 
@@ -62,6 +65,19 @@ public class ProgramTests
         for (int i = 0; i < 100 && PhoneSystem.Root.GetParameterByName("PBXPUBLICIP").Value != "start.example.com"; i++)
             await Task.Delay(100);
         Assert.Equal("start.example.com", PhoneSystem.Root.GetParameterByName("PBXPUBLICIP").Value);
+    }
+
+    [Fact]
+    public void CrossOriginCallsAreAllowedOnlyFromTheConfiguredOrigins()
+    {
+        Environment.SetEnvironmentVariable("AllowedOrigins__0", "https://client.example");
+        var services = new ServiceCollection();
+        new Startup(new ConfigurationBuilder().Build()).ConfigureServices(services);
+        Environment.SetEnvironmentVariable("AllowedOrigins__0", null);
+        var policy = services.BuildServiceProvider().GetRequiredService<IOptions<CorsOptions>>().Value.GetPolicy("ApiCorsPolicy");
+
+        Assert.True(policy.IsOriginAllowed("https://client.example"));
+        Assert.False(policy.IsOriginAllowed("https://elsewhere.example"));
     }
 
     [Fact]
