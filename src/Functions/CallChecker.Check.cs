@@ -127,7 +127,7 @@ namespace O365SyncService.Functions
                                     Log.Information(jsonString);
                                     await _messageHubContext.Clients.All.SendAsync("ServerMessage", jsonString);
                                     // Setting the slot to null instead of removing it keeps the id
-                                    // known. The guard at line 40 then skips it, and the final
+                                    // known. The null-entry guard above then skips it, and the final
                                     // cleanup removes it silently once the PBX ends the call.
                                     ActiveCalls[(uint)activeConnection.CallID] = null;
                                     continue;
@@ -281,7 +281,7 @@ namespace O365SyncService.Functions
                                     LogHelper.Log(activeConnection.ToString());
                                     #region Actions
                                     // An attended transfer was flagged when the consult call was
-                                    // created, at line 380. That consult call's record supplies
+                                    // created, in the new-call branch below. That consult call's record supplies
                                     // the transferring extension and is then closed with a
                                     // TRANSFER hangup. A flag whose consult call has already
                                     // ended is a blind transfer.
@@ -391,7 +391,7 @@ namespace O365SyncService.Functions
                                 baseCallData.direction = _callCheckHelperMethods.Value.CallDirection(activeConnection);
                                 // For inbound and internal calls the external party is the caller
                                 // and the DN is the callee. For outbound calls it is the reverse.
-                                // The same split is used at lines 368-369 and must stay in step.
+                                // The same split is used for newCall below and must stay in step.
                                 baseCallData.callerNumber = baseCallData.direction.Equals("Inbound") || baseCallData.direction.Equals("Internal") ? activeConnection.ExternalParty : activeConnection.DN.Number;
                                 baseCallData.destinationNumber = baseCallData.direction.Equals("Inbound") || baseCallData.direction.Equals("Internal") ? activeConnection.DN.Number : activeConnection.ExternalParty;
                                 baseCallData.AttendedCallId = _callCheckHelperMethods.Value.AttendedTransferID(baseCallData.callerNumber, baseCallData.destinationNumber, baseCallData.callId);
@@ -405,7 +405,7 @@ namespace O365SyncService.Functions
                                     // This handles a member that starts ringing after the group
                                     // was first recorded, as with hunt or overflow strategies. It
                                     // is added and announced once. Members already known are only
-                                    // refreshed, at line 341.
+                                    // refreshed, in the else branch below.
                                     if (RingGroup.ContainsKey(baseCallData.callId) && !RingGroup[baseCallData.callId].ContainsKey(baseCallData.destinationNumber))  //Ring Group Call Support
                                     {
                                         // Every member seen this pass is added to this list. A
@@ -507,7 +507,7 @@ namespace O365SyncService.Functions
                                     {
                                         // A single-agent queue call is announced only once. Later
                                         // agents the queue tries are handled by the forward branch
-                                        // at line 166.
+                                        // above.
                                         if (ActiveCalls.TryGetValue(newCall.callId, out ActiveCallsData tryCallData)) { continue; }
 
                                         SocketMessage message = new SocketMessage
@@ -544,10 +544,10 @@ namespace O365SyncService.Functions
                                     {
                                         if (!RingGroup[newCall.callId].ContainsKey(newCall.destinationNumber))
                                         {
-                                            // call_AC is the out-value of the failed lookup at
-                                            // line 36, so it is null here. The member is stored
+                                            // call_AC is the out-value of the failed ActiveCalls
+                                            // lookup above, so it is null here. The member is stored
                                             // with a null value, which the final cleanup skips
-                                            // when it sends hangups (line 556).
+                                            // when it sends hangups.
                                             RingGroup[newCall.callId].Add(newCall.destinationNumber, call_AC);
                                             SocketMessage message = new SocketMessage
                                             {
@@ -659,7 +659,7 @@ namespace O365SyncService.Functions
                             destinationNumbersRingAll.Remove(a);
                             LogHelper.Log(String.Join(",", destinationNumbersRingAll));
                             // RingGroup[item.Key] is changed while the outer foreach runs over
-                            // RingGroup. Removing a whole group at line 528 changes the collection
+                            // RingGroup. Removing a whole group below changes the collection
                             // being enumerated, and the next MoveNext then throws into the catch.
                             if (RingGroup.ContainsKey(item.Key)) RingGroup[item.Key].Remove(a);
                             if (RingGroup.ContainsKey(item.Key) && RingGroup[item.Key].Count == 0)
