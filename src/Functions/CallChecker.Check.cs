@@ -47,13 +47,13 @@ namespace O365SyncService.Functions
                         // id together. If ActiveCalls kept it while QueueIdDictionary did not, the
                         // queue strategy lookup further down would be skipped for the re-entered
                         // call.
-                        if (activeConnection.InternalParty is not null && activeConnection.InternalParty.ToString().Contains("ivr") && activeConnection.DN is not null && activeConnection.DN.ToString().Contains("queue") && ActiveCalls.ContainsKey((uint)activeConnection.CallID) && QueueIdDictionary.ContainsKey((int)activeConnection.CallID))
+                        if (activeConnection.InternalParty is not null && activeConnection.InternalParty.ToString().Contains("ivr") && activeConnection.DN is not null && activeConnection.DN.ToString().Contains("queue") && ActiveCalls.ContainsKey((uint)activeConnection.CallID) && QueueIdDictionary.ContainsKey(activeConnection.CallID))
                         {
                             // Not every queued call is a ring-group call, so the key is checked
                             // before removal.
                             if(RingGroup.ContainsKey((uint)activeConnection.CallID)) RingGroup.Remove((uint)activeConnection.CallID);
                             ActiveCalls.Remove((uint)activeConnection.CallID);
-                            QueueIdDictionary.Remove((int)activeConnection.CallID);
+                            QueueIdDictionary.Remove(activeConnection.CallID);
                         }
                         // call_AC can be present but null. Other branches set an entry to null to
                         // mark "reported as ended, wait for the PBX to drop it". The cleanup at
@@ -107,15 +107,12 @@ namespace O365SyncService.Functions
                                 }
                                 else if (activeConnection.DN.ToString().Contains("specialmenu"))
                                 {
-                                    // baseCallData is the same object as call_AC; both come from
-                                    // the same ActiveCalls slot.
-                                    ActiveCallsData baseCallData = ActiveCalls[(uint)activeConnection.CallID];
                                     SocketMessage message = new SocketMessage
                                     {
-                                        callerNumber = baseCallData.callerNumber,
-                                        callId = baseCallData.callId.ToString(),
-                                        destinationNumber = baseCallData.destinationNumber,
-                                        direction = baseCallData.direction,
+                                        callerNumber = call_AC.callerNumber,
+                                        callId = call_AC.callId.ToString(),
+                                        destinationNumber = call_AC.destinationNumber,
+                                        direction = call_AC.direction,
                                         extensionId = call_AC.direction.Equals("Internal") ? call_AC.callerNumber : call_AC.destinationNumber,
                                         extensionMailAddress = PhoneSystem.Root.GetExtensions().Where(x => x.Number == (call_AC.direction.Equals("Internal") ? call_AC.callerNumber : call_AC.destinationNumber)).FirstOrDefault()?.EmailAddress,
                                         message = "CALLSTATE",
@@ -200,7 +197,7 @@ namespace O365SyncService.Functions
                                         // The call now tracks the agent who answered. Later
                                         // transfer detection compares against this number.
                                         call_AC.destinationNumber = activeConnection.DN.Number;
-                                        callIDsinCallcheck.Add((int)activeConnection.CallID);
+                                        callIDsinCallcheck.Add(activeConnection.CallID);
                                     }
                                     else
                                     {
@@ -383,7 +380,6 @@ namespace O365SyncService.Functions
                             }
                             else
                             {
-                                Dictionary<string, ActiveCallsData> ringGroups = new Dictionary<string, ActiveCallsData>();
                                 ActiveCallsData baseCallData = new ActiveCallsData();
 
                                 baseCallData.status = activeConnection.Status;
@@ -462,9 +458,9 @@ namespace O365SyncService.Functions
                                 // to agents. Recording the queue number here lets the agent legs
                                 // be matched to that queue's strategy in later passes. Only the
                                 // first queue seen per call is kept.
-                                if (activeConnection.Status == ConnectionStatus.Connected && activeConnection.DN.ToString().Contains("queue") && !QueueIdDictionary.ContainsKey((int)activeConnection.CallID))
+                                if (activeConnection.Status == ConnectionStatus.Connected && activeConnection.DN.ToString().Contains("queue") && !QueueIdDictionary.ContainsKey(activeConnection.CallID))
                                 {
-                                    QueueIdDictionary.Add((int)activeConnection.CallID, activeConnection.DN.Number);
+                                    QueueIdDictionary.Add(activeConnection.CallID, activeConnection.DN.Number);
                                     continue;
                                 }
                                 else continue;
@@ -496,19 +492,19 @@ namespace O365SyncService.Functions
                                     ActiveCalls[newCall.AttendedCallId].AttendedCallId = newCall.callId;
                                     ActiveCalls[newCall.AttendedCallId].AttendedCallFlag = true;
                                 }
-                                if (QueueIdDictionary.ContainsKey((int)activeConnection.CallID))
+                                if (QueueIdDictionary.ContainsKey(activeConnection.CallID))
                                 {
                                     // QueueGroupStrats is indexed by the queue number, which must
                                     // be present. Any strategy other than the three listed is
                                     // treated as ringing one agent at a time, like a plain call.
                                     // The three listed strategies fall through to the ring-group
                                     // path.
-                                    if (!(QueueGroupStrats[QueueIdDictionary[(int)activeConnection.CallID]].Contains("RingAll") || QueueGroupStrats[QueueIdDictionary[(int)activeConnection.CallID]].Contains("HuntBy3s") || QueueGroupStrats[QueueIdDictionary[(int)activeConnection.CallID]].Contains("First3Available"))) //İlerleyen zamanlarda yeni kuyruk stratejileri eklendiğinden dolayı default olarak bu şekilde devam edildi.
+                                    if (!(QueueGroupStrats[QueueIdDictionary[activeConnection.CallID]].Contains("RingAll") || QueueGroupStrats[QueueIdDictionary[activeConnection.CallID]].Contains("HuntBy3s") || QueueGroupStrats[QueueIdDictionary[activeConnection.CallID]].Contains("First3Available"))) //İlerleyen zamanlarda yeni kuyruk stratejileri eklendiğinden dolayı default olarak bu şekilde devam edildi.
                                     {
                                         // A single-agent queue call is announced only once. Later
                                         // agents the queue tries are handled by the forward branch
                                         // above.
-                                        if (ActiveCalls.TryGetValue(newCall.callId, out ActiveCallsData tryCallData)) { continue; }
+                                        if (ActiveCalls.TryGetValue(newCall.callId, out _)) { continue; }
 
                                         SocketMessage message = new SocketMessage
                                         {
@@ -597,7 +593,7 @@ namespace O365SyncService.Functions
                                     destinationNumbersRingAll.Add(newCall.destinationNumber);
                                     ActiveCalls[(uint)activeConnection.CallID] = newCall;
                                 }
-                                else if (!ActiveCalls.TryGetValue((uint)activeConnection.CallID, out ActiveCallsData tryActiveCallsData)) //Eger callcheck'in dödürdügü callid activecallsda yoksa
+                                else if (!ActiveCalls.TryGetValue((uint)activeConnection.CallID, out _)) //Eger callcheck'in dödürdügü callid activecallsda yoksa
                                 {
                                     SocketMessage message = new SocketMessage
                                     {
@@ -633,11 +629,10 @@ namespace O365SyncService.Functions
                     // even if the members themselves differ.
                     if (destinationNumbersRingAll.Count != destCopy.Count && destCopy.Count > 0)
                     {
-                        List<string> linqTestList;
                         // Example: group members {201, 202, 203} with 201 and 203 seen ringing
-                        // give linqTestList {202}, and 202 gets a NO_ANSWER hangup.
-                        linqTestList = RingGroup[item.Key].Keys.ToList<string>().Except(destinationNumbersRingAll).ToList<string>();
-                        foreach (string a in linqTestList)
+                        // give membersNotRinging {202}, and 202 gets a NO_ANSWER hangup.
+                        List<string> membersNotRinging = RingGroup[item.Key].Keys.ToList<string>().Except(destinationNumbersRingAll).ToList<string>();
+                        foreach (string a in membersNotRinging)
                         {
                             uint destinationNumberCallId = RingGroup[item.Key][a].callId;
                             SocketMessage message = new SocketMessage
