@@ -60,8 +60,7 @@ namespace O365SyncService
 
             if (Environment.UserInteractive)
             {
-                var args1 = String.Join("", args);
-                if (args1 == "--version")
+                if (String.Join("", args) == "--version")
                 {
 
 
@@ -78,9 +77,7 @@ namespace O365SyncService
 
             ServerCert = CertHelper.GetCertificate();
 
-            var phone_system = PhoneSystemInstance();
-
-            _phoneSystem = await phone_system;
+            _phoneSystem = await PhoneSystemInstance();
 
             PBXFQDN = _phoneSystem.GetParameterByName("PBXPUBLICIP").Value;
             PBXPICKUPNUMBER = _phoneSystem.GetParameterByName("PICKUP").Value;
@@ -89,8 +86,7 @@ namespace O365SyncService
        
             using (var httpClient = new HttpClient())
             {
-                var ipAddress = await httpClient.GetStringAsync(config["PublicIpUrl"]);
-                externalIpAddress = ipAddress;
+                externalIpAddress = await httpClient.GetStringAsync(config["PublicIpUrl"]);
 
                 Console.WriteLine("Your External IP is  " + externalIpAddress);
 

@@ -107,13 +107,11 @@ namespace O365SyncService
                 app.UseDeveloperExceptionPage();
             }
 
-            var provider = app.ApplicationServices;
-
-            var ccker = (CallChecker)app.ApplicationServices.GetService(typeof(CallChecker));
-            provider.UseScheduler(scheduler =>
+            var callChecker = (CallChecker)app.ApplicationServices.GetService(typeof(CallChecker));
+            app.ApplicationServices.UseScheduler(scheduler =>
             {
-                if(ccker != null) { scheduler
-                        .ScheduleAsync(ccker.Check)
+                if(callChecker != null) { scheduler
+                        .ScheduleAsync(callChecker.Check)
                         .EverySecond();
                 }
 
