@@ -504,12 +504,12 @@ namespace O365SyncService.Functions
                         bool result = CustomerDictionary.Remove(postdata.CallerNumber);
                         LogHelper.Log("Kayıt silindi mi => " + result.ToString(), nameof(CallChecker), 3845);
                     }
-                    else if (acon.Status == ConnectionStatus.Connected && (int)postdata.CallType == 0 && acon.InternalParty != null && !acon.AttachedData.ContainsKey("public_push_callerid") && !postdata.isMobile && acon.InternalParty.ToString().Contains("extension") && acon.InternalParty.Number == postdata.CallerNumber && acon.DN.Number == postdata.DestinationNumber)
+                    else if (acon.Status == ConnectionStatus.Connected && postdata.CallType == Objects.CallType.Internal && acon.InternalParty != null && !acon.AttachedData.ContainsKey("public_push_callerid") && !postdata.isMobile && acon.InternalParty.ToString().Contains("extension") && acon.InternalParty.Number == postdata.CallerNumber && acon.DN.Number == postdata.DestinationNumber)
                     {
                         // A blind transfer that never connected is reported as a transfer and
                         // marked IsTransferHangup. That flag keeps the mobile attended-transfer
                         // hangup check further down from also firing for this record.
-                        if (!string.IsNullOrEmpty(postdata.TransfererNumber) && !postdata.isInboundAttendedTransfer && !postdata.isTransferredFromWebClient && (int)postdata.CallType == 0 && !postdata.IsConnected)
+                        if (!string.IsNullOrEmpty(postdata.TransfererNumber) && !postdata.isInboundAttendedTransfer && !postdata.isTransferredFromWebClient && postdata.CallType == Objects.CallType.Internal && !postdata.IsConnected)
                         {
                             postdata.isTransferred = true;
                             postdata.IsTransferHangup = true;
@@ -562,7 +562,7 @@ namespace O365SyncService.Functions
                     }
                     else if (acon.Status == ConnectionStatus.Connected && acon.InternalParty != null && acon.InternalParty.ToString().Contains("extension") && acon.InternalParty.Number == postdata.DestinationNumber && acon.DN.Number == postdata.CallerNumber && !acon.AttachedData.ContainsKey("public_push_callerid") && !postdata.isMobile)
                     {
-                        if (!string.IsNullOrEmpty(postdata.TransfererNumber) && !postdata.isTransferredFromWebClient && !postdata.isInboundAttendedTransfer && (int)postdata.CallType == 0 && !postdata.IsConnected)
+                        if (!string.IsNullOrEmpty(postdata.TransfererNumber) && !postdata.isTransferredFromWebClient && !postdata.isInboundAttendedTransfer && postdata.CallType == Objects.CallType.Internal && !postdata.IsConnected)
                         {
                             // The record is marked transferred but kept, so the transferee's later
                             // hangup can still find it.
@@ -891,7 +891,7 @@ namespace O365SyncService.Functions
                             postdata.TransfererNumber = null;
                             LogHelper.Log($"{postdata.CallerNumber} numara {postdata.DestinationNumber} numarasını arada ancak çağrıyı karşı taraf cevaplamadı. (Incoming Blind Call transfer Failed) Durumu = No Answer by Destination, Yön = Inbound", nameof(CallChecker), 5362);
                         }
-                        else if ((int)postdata.CallType == 0 && postdata.CallerNumber == acon.InternalParty.Number && !postdata.IsConnected)
+                        else if (postdata.CallType == Objects.CallType.Internal && postdata.CallerNumber == acon.InternalParty.Number && !postdata.IsConnected)
                         {
                             LogHelper.Log("Kapatınca", nameof(CallChecker), 5370);
                             SocketMessage message = new SocketMessage();
@@ -911,7 +911,7 @@ namespace O365SyncService.Functions
                             LogHelper.Log("Kayıt silindi mi => " + result.ToString(), nameof(CallChecker), 5389);
                             LogHelper.Log($"{postdata.CallerNumber} numara {postdata.DestinationNumber} numarasını arada ancak çağrıyı karşı taraf cevaplamadı. (Internal Blind Call transfer Failed) Durumu = No Answer by Destination, Yön = Internal", nameof(CallChecker), 5399);
                         }
-                        else if ((int)postdata.CallType == 0 && postdata.TransfererNumber == acon.InternalParty.Number && !postdata.IsConnected)
+                        else if (postdata.CallType == Objects.CallType.Internal && postdata.TransfererNumber == acon.InternalParty.Number && !postdata.IsConnected)
                         {
                             LogHelper.Log("Kapatmayınca", nameof(CallChecker), 5407);
                             postdata.TransferedNumber = null;

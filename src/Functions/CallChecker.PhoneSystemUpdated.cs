@@ -39,12 +39,9 @@ public partial class CallChecker
         {
             try
             {
-                var postdata = new CallData();
-                // TryGetValue writes default into its out argument when the key is missing, so the
-                // earlier instance is always replaced. On a miss, the fresh CallData has an empty
-                // CallID and the block below is skipped.
-                postdata = CustomerDictionary.TryGetValue(ac.ExternalParty, out postdata)
-                    ? postdata
+                // On a miss, the fresh CallData has an empty CallID and the block below is skipped.
+                CallData postdata = CustomerDictionary.TryGetValue(ac.ExternalParty, out var storedCall)
+                    ? storedCall
                     : new CallData();
                 // An empty CallID means the external party was never registered as a call. Nothing
                 // is reported for it.
