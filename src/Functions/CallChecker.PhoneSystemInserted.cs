@@ -156,12 +156,12 @@ namespace O365SyncService.Functions
                                     status = "RINGING",
                                     LineNumber = "1178"
                                 };
-                                var postData = JsonConvert.SerializeObject(socketMessage);
-                                Log.Information(postData);
+                                var jsonString = JsonConvert.SerializeObject(socketMessage);
+                                Log.Information(jsonString);
                                 // SendAsync is not awaited, so the dictionary update below does
                                 // not wait for delivery. A failed send does not reach the catch
                                 // blocks here.
-                                _messageHubContext.Clients.All.SendAsync("ServerMessage", postData);
+                                _messageHubContext.Clients.All.SendAsync("ServerMessage", jsonString);
                                 // An existing entry is removed before Add, because Dictionary.Add
                                 // throws on a duplicate key. Add can still throw if a key only
                                 // partly matched.
@@ -221,9 +221,9 @@ namespace O365SyncService.Functions
                                     status = "RINGING",
                                     LineNumber = "463"
                                 };
-                                var postData = JsonConvert.SerializeObject(socketMessage);
-                                Log.Information(postData);
-                                _messageHubContext.Clients.All.SendAsync("ServerMessage", postData);
+                                var jsonString = JsonConvert.SerializeObject(socketMessage);
+                                Log.Information(jsonString);
+                                _messageHubContext.Clients.All.SendAsync("ServerMessage", jsonString);
                                 // As above, any old entry for the outside number is replaced so
                                 // that one record per number is kept.
                                 if (CustomerDictionary.Keys.Any(key => key.Contains(newCal.DestinationNumber)))
@@ -263,9 +263,9 @@ namespace O365SyncService.Functions
                                 LineNumber = "528"
                             };
 
-                            var postData = JsonConvert.SerializeObject(mes);
-                            Log.Information(postData);
-                            _messageHubContext.Clients.All.SendAsync("ServerMessage", postData);
+                            var jsonString = JsonConvert.SerializeObject(mes);
+                            Log.Information(jsonString);
+                            _messageHubContext.Clients.All.SendAsync("ServerMessage", jsonString);
 
                         }
 
@@ -291,9 +291,9 @@ namespace O365SyncService.Functions
                                 status = "RINGING",
                                 LineNumber = "563"
                             };
-                            var postData = JsonConvert.SerializeObject(mes);
-                            Log.Information(postData);
-                            _messageHubContext.Clients.All.SendAsync("ServerMessage", postData);
+                            var jsonString = JsonConvert.SerializeObject(mes);
+                            Log.Information(jsonString);
+                            _messageHubContext.Clients.All.SendAsync("ServerMessage", jsonString);
                             LogHelper.Log($"{ac.ExternalParty} nolu numara {ac.DN.Number} nolu extensionı arıyor (Incoming Call transfer). Durumu = Ringing , Yön = Inbound");
                         }
                         #endregion Inbound blind transfer
@@ -330,9 +330,9 @@ namespace O365SyncService.Functions
                                     LineNumber = "612"
                                 };
 
-                                var postData = JsonConvert.SerializeObject(mes);
-                                Log.Information(postData);
-                                _messageHubContext.Clients.All.SendAsync("ServerMessage", postData);
+                                var jsonString = JsonConvert.SerializeObject(mes);
+                                Log.Information(jsonString);
+                                _messageHubContext.Clients.All.SendAsync("ServerMessage", jsonString);
                                 // The entry is removed after the message is built from it. The
                                 // call is then no longer tracked by this number.
                                 CustomerDictionary.Remove(incomingCostumer.CallerNumber);
@@ -373,9 +373,9 @@ namespace O365SyncService.Functions
                                     updateNumber = postdata.DestinationNumber,
                                     LineNumber = "656"
                                 };
-                                var postData = JsonConvert.SerializeObject(mes);
-                                Log.Information(postData);
-                                _messageHubContext.Clients.All.SendAsync("ServerMessage", postData);
+                                var jsonString = JsonConvert.SerializeObject(mes);
+                                Log.Information(jsonString);
+                                _messageHubContext.Clients.All.SendAsync("ServerMessage", jsonString);
                                 CustomerDictionary.Remove(incomingCostumer.CallerNumber);
                                 LogHelper.Log($"{ac.ExternalParty} nolu numara {ac.DN.Number} nolu extensionı attended transfer etti. Durumu = Transfer , Yön = Internal");
                                 return;
@@ -407,9 +407,9 @@ namespace O365SyncService.Functions
                                     updateNumber = postdata.DestinationNumber,
                                     LineNumber = "702"
                                 };
-                                var postData = JsonConvert.SerializeObject(mes);
-                                Log.Information(postData);
-                                _messageHubContext.Clients.All.SendAsync("ServerMessage", postData);
+                                var jsonString = JsonConvert.SerializeObject(mes);
+                                Log.Information(jsonString);
+                                _messageHubContext.Clients.All.SendAsync("ServerMessage", jsonString);
                                 // Outbound records are keyed by the outside destination, so that
                                 // is the key removed here. Inbound and internal records use the
                                 // caller.
@@ -445,9 +445,9 @@ namespace O365SyncService.Functions
                                     status = "RINGING",
                                     LineNumber = "743"
                                 };
-                                var postData = JsonConvert.SerializeObject(mes);
-                                Log.Information(postData);
-                                _messageHubContext.Clients.All.SendAsync("ServerMessage", postData);
+                                var jsonString = JsonConvert.SerializeObject(mes);
+                                Log.Information(jsonString);
+                                _messageHubContext.Clients.All.SendAsync("ServerMessage", jsonString);
                             }
 
                             #endregion Outbound unattended xfer(Dahilinin arama sonrası direkt transfer etmesi)
@@ -477,9 +477,9 @@ namespace O365SyncService.Functions
                                     status = "ACTIVE_PICKUP",
                                     LineNumber = "780"
                                 };
-                                var postData = JsonConvert.SerializeObject(mes);
-                                Log.Information(postData);
-                                _messageHubContext.Clients.All.SendAsync("ServerMessage", postData);
+                                var jsonString = JsonConvert.SerializeObject(mes);
+                                Log.Information(jsonString);
+                                _messageHubContext.Clients.All.SendAsync("ServerMessage", jsonString);
                                 LogHelper.Log($"{ac.CallID} callid {ac.ExternalParty} numara {ac.DN.Number} numaralı dahiliye connected oldu. (LOST RACE) Durumu = Connected-Transfer , Yön = Inbound");
                             }
 
